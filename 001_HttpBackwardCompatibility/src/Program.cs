@@ -50,6 +50,7 @@ try
         TypeRequestBody = typeRequestBody,
         UserName = username,
         Password = password,
+        PasswordCertificate = password,
         PathCertificate = pathCertificate,
         ListHeader = headers,
         Data = data

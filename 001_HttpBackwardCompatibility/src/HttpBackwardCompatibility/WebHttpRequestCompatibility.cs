@@ -222,6 +222,7 @@ namespace HttpBackwardCompatibility
                 return this;
             }
 
+            StatusCode = ((HttpWebResponse)response).StatusCode.GetHashCode();
             // The SOAP reply is kept as raw text and is never parsed as JSON, unlike the REST
             // path.
             Result = new StreamReader(response.GetResponseStream()).ReadToEnd();

@@ -1,0 +1,7 @@
+namespace HttpBackwardCompatibility.Enums {
+  public enum TypeAuthentication {
+    NONE,
+    BASIC,
+    CERTIFICATE
+  }
+}

@@ -1,0 +1,6 @@
+namespace HttpBackwardCompatibility.Enums {
+  public enum WebServiceEnum {
+    Rest,
+    Soap
+  }
+}
