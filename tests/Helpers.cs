@@ -16,6 +16,22 @@ static class Helpers
         return port;
     }
 
+    /// <summary>Starts the stand-in orchestrator on a free loopback port with the data file shipped beside it; returns its url.</summary>
+    public static (Process Process, string Url) StartOrchestrator()
+    {
+        string url = $"http://127.0.0.1:{FreePort()}";
+        var process = Process.Start(new ProcessStartInfo("dotnet", $"{Path.Combine(AppContext.BaseDirectory, "Orchestrator.dll")} --urls {url}") { RedirectStandardOutput = true })!;
+        process.OutputDataReceived += (_, _) => { };
+        process.BeginOutputReadLine();
+        using var client = new HttpClient();
+        for (int i = 0; i < 100; i++)
+        {
+            try { client.GetAsync(url).Wait(); return (process, url); }
+            catch { Thread.Sleep(100); }
+        }
+        throw new TimeoutException("the stand-in orchestrator did not start");
+    }
+
     /// <summary>Runs a built program (its dll in the test folder) with the arguments and returns what it printed.</summary>
     public static string Run(string program, params string[] args)
     {

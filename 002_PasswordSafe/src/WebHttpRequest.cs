@@ -8,7 +8,7 @@ namespace PasswordSafe
 	public class WebHttpRequest
 	{
 		public string Url { get; set; }
-		public HttpRequestHeaders Headers { get; }
+		public HttpRequestHeaders Headers { get; } = new HttpRequestMessage().Headers;
 		public HttpMethod Method { get; set; }
 
 		public async Task<HttpResponseMessage> SendAsync()
