@@ -7,6 +7,9 @@ namespace Tests;
 /// <summary>Starts the built programs beside the tests and serves HTTP on loopback.</summary>
 static class Helpers
 {
+    /// <summary>Debug or Release, as the tests were built.</summary>
+    private static readonly string Configuration = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)).Parent!.Name;
+
     public static int FreePort()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -20,7 +23,7 @@ static class Helpers
     public static (Process Process, string Url) StartOrchestrator()
     {
         string url = $"http://127.0.0.1:{FreePort()}";
-        var process = Process.Start(new ProcessStartInfo("dotnet", $"{Path.Combine(AppContext.BaseDirectory, "Orchestrator.dll")} --urls {url}") { RedirectStandardOutput = true })!;
+        var process = Process.Start(new ProcessStartInfo("dotnet", $"{Path.Combine(AppContext.BaseDirectory, "../../../../stubs/Orchestrator/bin", Configuration, "net10.0/Orchestrator.dll")} --urls {url}") { RedirectStandardOutput = true })!;
         process.OutputDataReceived += (_, _) => { };
         process.BeginOutputReadLine();
         using var client = new HttpClient();

@@ -1,3 +1,5 @@
+using RPA.Core;
+
 namespace AgentCore.Components
 {
     public class DataBase : Component
