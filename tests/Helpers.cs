@@ -19,10 +19,10 @@ static class Helpers
         return port;
     }
 
-    /// <summary>Starts the stand-in orchestrator on a free loopback port with the data file shipped beside it; returns its url.</summary>
-    public static (Process Process, string Url) StartOrchestrator()
+    /// <summary>Starts the stand-in orchestrator on the url (else a free loopback port) with the data file shipped beside it; returns its url.</summary>
+    public static (Process Process, string Url) StartOrchestrator(string? url = null)
     {
-        string url = $"http://127.0.0.1:{FreePort()}";
+        url ??= $"http://127.0.0.1:{FreePort()}";
         var process = Process.Start(new ProcessStartInfo("dotnet", $"{Path.Combine(AppContext.BaseDirectory, "../../../../stubs/Orchestrator/bin", Configuration, "net10.0/Orchestrator.dll")} --urls {url}") { RedirectStandardOutput = true })!;
         process.OutputDataReceived += (_, _) => { };
         process.BeginOutputReadLine();
@@ -46,6 +46,13 @@ static class Helpers
         string output = process.StandardOutput.ReadToEnd();
         process.WaitForExit();
         return output + error.Result;
+    }
+
+    /// <summary>Waits up to ten seconds for the condition.</summary>
+    public static bool Eventually(Func<bool> condition)
+    {
+        for (int i = 0; i < 100 && !condition(); i++) Thread.Sleep(100);
+        return condition();
     }
 }
 

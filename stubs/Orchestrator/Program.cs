@@ -1,9 +1,9 @@
 // Stand-in for the orchestrator server: the login, vault and runtime-connection calls that
 // PasswordSafe (002) and AgentCore (005) make, served from a JSON data file (orchestrator.json
 // beside the program, or the file given with --data). Start it with --urls http://127.0.0.1:PORT.
+using System.Net.WebSockets;
 using System.Security.Cryptography;
 using System.Text;
-using System.Text.Json;
 using System.Text.Json.Nodes;
 
 var app = WebApplication.CreateBuilder(args).Build();
@@ -15,6 +15,41 @@ bool KnownCompany(HttpRequest request)
     string authorization = request.Headers.Authorization.ToString();
     return authorization.StartsWith("Company ") && companyTokens.Contains(authorization["Company ".Length..]);
 }
+
+// The runtime's connection: a WebSocket on any path, for a known company token, kept open until the agent closes it.
+app.UseWebSockets();
+app.Use(async (context, next) =>
+{
+    if (!context.WebSockets.IsWebSocketRequest)
+    {
+        await next();
+        return;
+    }
+    if (!KnownCompany(context.Request))
+    {
+        context.Response.StatusCode = StatusCodes.Status401Unauthorized;
+        return;
+    }
+    using var socket = await context.WebSockets.AcceptWebSocketAsync();
+    Console.WriteLine("connected " + context.Request.Path);
+    var buffer = new byte[4096];
+    try
+    {
+        while (true)
+        {
+            var received = await socket.ReceiveAsync(buffer, CancellationToken.None);
+            if (received.MessageType == WebSocketMessageType.Close)
+                break;
+            Console.WriteLine("text " + Encoding.UTF8.GetString(buffer, 0, received.Count));
+        }
+        await socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
+    }
+    catch (WebSocketException)
+    {
+        // the agent went away without closing
+    }
+    Console.WriteLine("disconnected " + context.Request.Path);
+});
 
 app.MapPost("/user/v2/auth", (JsonObject login) =>
 {
