@@ -3,6 +3,7 @@ using AgentCore.Model;
 using AgentCore.Model.Context;
 using AgentCore.Model.Map;
 using AgentCore.Util;
+using LoadConfig = AgentCore.Util.LoadConfig;
 using MaterialDesignColors;
 using MaterialDesignThemes.Wpf;
 using NLog;

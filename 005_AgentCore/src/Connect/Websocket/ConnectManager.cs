@@ -46,19 +46,20 @@ namespace AgentCore.Connect.Websocket
         {
             var socket = new ClientWebSocket();
             socket.Options.SetRequestHeader("Authorization", "Company " + ConnectManagerConfig.TokenIntegration);
-            var uri = new Uri(Regex.Replace(ConnectManagerConfig.Host, "^http", "ws", RegexOptions.IgnoreCase));
 
             var previous = Interlocked.Exchange(ref _socket, socket);
             _connected = false;
             previous?.Abort();
 
-            Task.Run(() => ReadAsync(socket, uri));
+            Task.Run(() => ReadAsync(socket));
         }
 
-        private async Task ReadAsync(ClientWebSocket socket, Uri uri)
+        private async Task ReadAsync(ClientWebSocket socket)
         {
             try
             {
+                // A missing or malformed host fails here, in the background, like a refused connection.
+                var uri = new Uri(Regex.Replace(ConnectManagerConfig.Host, "^http", "ws", RegexOptions.IgnoreCase));
                 await socket.ConnectAsync(uri, CancellationToken.None);
                 _connected = socket == _socket;
                 _logger.Info("Conectado ao orquestrador: " + uri);
