@@ -34,7 +34,7 @@ namespace AgentCore.Components
         /// </summary>
         public void Select()
         {
-            var match = Regex.Match(Command.Trim(), @"^db\.(?<collection>\w+)\.find\((?<filter>.*)\)\.limit\((?<limit>\d+)\)$", RegexOptions.Singleline);
+            var match = Regex.Match(Command.Trim(), @"^db\.(?<collection>[^(]+?)\.find\((?<filter>.*)\)\.limit\((?<limit>\d+)\)$", RegexOptions.Singleline);
             if (!match.Success)
                 throw new ArgumentException("Unsupported MongoDB command: " + Command);
 
