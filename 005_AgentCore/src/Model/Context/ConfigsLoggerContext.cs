@@ -14,12 +14,12 @@ namespace AgentCore.Model.Context
         {
             using (var connection = DatabaseMap.Open())
             using (var command = DatabaseMap.Command(connection,
-                "SELECT ClientId, LogSize, LogDays, Level FROM ConfigsLogger WHERE ClientId IS @clientId;", ("@clientId", clientId)))
+                "SELECT LogSize, LogDays, Level FROM ConfigsLogger WHERE ClientId IS @clientId;", ("@clientId", clientId)))
             using (var reader = command.ExecuteReader())
             {
                 if (!reader.Read())
                     return null;
-                return new ConfigsLoggerDto(clientId, reader.GetInt64(1), reader.GetInt32(2), reader.IsDBNull(3) ? null : reader.GetString(3));
+                return new ConfigsLoggerDto(clientId, reader.GetInt64(0), reader.GetInt32(1), reader.IsDBNull(2) ? null : reader.GetString(2));
             }
         }
 
