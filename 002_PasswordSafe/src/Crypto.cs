@@ -54,9 +54,9 @@ namespace PasswordSafe
 
 						return Encoding.UTF8.GetString(Decrypt(encryptedData, GetRijndaelManaged(companyKeyManagerDTO.CompanyKeyManager)));
 					}
-					catch
+					catch (Exception ex)
 					{
-
+						Console.WriteLine(JsonConvert.SerializeObject(new ResponseDto("Erro ao descriptografar a senha do cofre", 500, ex.Message)));
 					}
 
 				}
