@@ -29,7 +29,7 @@ public class EdgeWebBrowser : IWebBrowser
             // Removing the automation switch and extension hides Edge's automation banner.
             options.AddExcludedArgument("enable-automation");
             options.AddAdditionalOption("useAutomationExtension", false);
-            options.AddArguments("--disable-notifications", "disable-infobars", "--disable-popup-blocking", "--start-maximized", "no-sandbox");
+            options.AddArguments("--disable-notifications", "disable-infobars", "--disable-popup-blocking", "--start-maximized");
 
             EdgeDriverService driverService = EdgeDriverService.CreateDefaultService();
             driverService.HideCommandPromptWindow = true;

@@ -141,7 +141,7 @@ namespace AutomationClassLibrary.Automation.Windows
                 {
                     if (desktopChild.Properties.Name.IsSupported &&
                         !string.IsNullOrEmpty(desktopChild.Name) &&
-                        name.Contains(desktopChild.Name))
+                        desktopChild.Name.Contains(name))
                     {
                         return desktopChild;
                     }

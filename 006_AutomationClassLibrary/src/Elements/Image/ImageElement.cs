@@ -39,6 +39,7 @@ namespace AutomationClassLibrary.Elements.Image
             VerticalCenterPosOffset = verticalCenterPosOffset;
 
             AutomationFramework = AutomationFramework.Image;
+            ElementType = elementType;
             _logger = logger;
             _inputSimulator = inputSimulator;
             _parentWindow = parentWindow;

@@ -78,6 +78,7 @@ namespace AutomationClassLibrary.Elements.Java
             _inputSimulator = inputSimulator;
             _parentWindow = parentWindow;
             AutomationFramework = AutomationFramework.Java;
+            ElementType = elementType;
         }
 
         public async Task<bool> LeftClick() => await GlobalLeftClick();
@@ -252,8 +253,7 @@ namespace AutomationClassLibrary.Elements.Java
         }
 
         /// <summary>
-        /// The role and state checks read this element's own fields, not the child's, so either
-        /// every child is returned or none are.
+        /// Returns the children that are visible and of a known role.
         /// </summary>
         public Task<List<IElement>> GetChildren()
         {
@@ -264,13 +264,14 @@ namespace AutomationClassLibrary.Elements.Java
                 // and an empty list comes back.
                 for (int childIndex = 0; childIndex < _childrenCount; childIndex++)
                 {
-                    // A null _statesInEnglish throws here; the catch then logs it and returns
-                    // whatever children were collected so far.
-                    if (_roleInEnglish == "unknown" || !_statesInEnglish!.Contains("visible"))
-                        continue;
-
                     var childHandle = GetAccessibleChildFromContext(_vmID, _javaElementHandle, childIndex);
                     var childElement = new JavaElement(_vmID, childHandle, _inputSimulator, _parentWindow, _logger, ElementType.Regular);
+
+                    // A null _statesInEnglish throws here; the catch then logs it and returns
+                    // whatever children were collected so far.
+                    if (childElement._roleInEnglish == "unknown" || !childElement._statesInEnglish!.Contains("visible"))
+                        continue;
+
                     children.Add(childElement);
                 }
             }
