@@ -94,6 +94,8 @@ public class DatabaseAgentTests
     [InlineData("PostgreSQL", "select * from t limit 5", "(select * from t) LIMIT 30;")]
     [InlineData("SQLite", "SELECT * FROM t LIMIT 5;", "SELECT * FROM t LIMIT 30;")]
     [InlineData("SQLServer", "SELECT * FROM t;", "SELECT TOP 30 * FROM t;")]
+    [InlineData("SQLServer", "SELECT DISTINCT a FROM t", "SELECT DISTINCT TOP 30 a FROM t;")]
+    [InlineData("SQLServer", "SELECT TOP 5 * FROM t", "SELECT TOP 30 * FROM t;")]
     [InlineData("SQLServer", "SELECT * FROM t ORDER BY id", "(SELECT * FROM t ORDER BY id OFFSET 0 ROWS FETCH NEXT 30 ROWS ONLY);")]
     [InlineData("SQLServer", "UPDATE t SET a = 1", "UPDATE t SET a = 1;")]
     [InlineData("Oracle", "SELECT * FROM t WHERE a = 1;", "SELECT * FROM (SELECT * FROM t WHERE a = 1) WHERE ROWNUM <= 30;")]

@@ -110,19 +110,19 @@ namespace CommunicationAgent.Database
             {
                 case DatabaseTypeENUM.MySQL:
                 case DatabaseTypeENUM.PostgreSQL:
-                    // An existing LIMIT clause preceded by whitespace is removed so it cannot
-                    // clash with the appended one, e.g. "SELECT * FROM t LIMIT 500" becomes
+                    // An existing LIMIT clause preceded by whitespace is removed with its offset so
+                    // it cannot clash with the appended one, e.g. "SELECT * FROM t LIMIT 500" becomes
                     // "(SELECT * FROM t) LIMIT 30;".
-                    string cleanSQLCommand = Regex.Replace(cleanCommand, @"\sLIMIT\s+\d+", "", RegexOptions.IgnoreCase);
+                    string cleanSQLCommand = Regex.Replace(cleanCommand, @"\sLIMIT\s+\d+(\s*,\s*\d+|\s+OFFSET\s+\d+)?", "", RegexOptions.IgnoreCase);
                     return $"({cleanSQLCommand}) LIMIT 30;";
                 case DatabaseTypeENUM.SQLServer:
                     // OFFSET/FETCH is only valid after ORDER BY, so ordered queries use it and
                     // other queries get TOP 30 instead.
                     if (Regex.IsMatch(cleanCommand, @"\bORDER\s+BY\b", RegexOptions.IgnoreCase))
                         return $"({cleanCommand} OFFSET 0 ROWS FETCH NEXT 30 ROWS ONLY);";
-                    // Only a statement starting with SELECT receives TOP; any other statement runs
-                    // unchanged with no row cap.
-                    return Regex.Replace(cleanCommand, @"^\s*SELECT\s+", "SELECT TOP 30 ", RegexOptions.IgnoreCase) + ";";
+                    // Only a statement starting with SELECT receives TOP, after any DISTINCT and in
+                    // place of an existing TOP; any other statement runs unchanged with no row cap.
+                    return Regex.Replace(cleanCommand, @"^\s*SELECT\s+(DISTINCT\s+)?(TOP\s+\d+\s+)?", "SELECT $1TOP 30 ", RegexOptions.IgnoreCase) + ";";
                 case DatabaseTypeENUM.Oracle:
                     // The query is wrapped as a subquery so the ROWNUM filter applies after its
                     // own WHERE and ordering.
@@ -138,7 +138,7 @@ namespace CommunicationAgent.Database
                 case DatabaseTypeENUM.SQLite:
                     // Unlike MySQL and PostgreSQL, the SQLite query is not wrapped in parentheses
                     // before LIMIT is appended.
-                    string cleanSQLiteCommand = Regex.Replace(cleanCommand, @"\sLIMIT\s+\d+", "", RegexOptions.IgnoreCase);
+                    string cleanSQLiteCommand = Regex.Replace(cleanCommand, @"\sLIMIT\s+\d+(\s*,\s*\d+|\s+OFFSET\s+\d+)?", "", RegexOptions.IgnoreCase);
                     return $"{cleanSQLiteCommand} LIMIT 30;";
 
                 default:
