@@ -36,6 +36,10 @@ public class HttpBackwardCompatibilityTests
         Assert.Equal("{\"id\":7}", request.Body);
         Assert.StartsWith("application/json", request.Headers["Content-Type"]);
         Assert.False(request.Headers.ContainsKey("Authorization"));
+
+        // A header before the content type leaves the raw body alone.
+        Call(server.Url + "items", "NONE", "Rest", "POST", "RAW", "NOT_USERNAME", "NOT_PASSWORD", "NOT_PATH", "hello", "X-Trace", "abc", "Content-Type", "text/plain");
+        Assert.Equal("hello", server.Requests[1].Body);
     }
 
     [Fact]
@@ -63,7 +67,8 @@ public class HttpBackwardCompatibilityTests
             if (c.Request.Url!.AbsolutePath == "/login") c.Response.Headers.Add("Set-Cookie", "session=abc; Path=/");
             LocalHttpServer.Reply(c, "text/plain", "done");
         });
-        var http = new HttpRequestCompatibility { Base = server.Url };
+        var http = new HttpRequestCompatibility { Base = server.Url, UserAgent = "robot" };
+        http.Headers.Add("X-Trace", "abc");
 
         Assert.Equal("OK", http.Get("login", out var first));
         Assert.Equal("done", first);
@@ -72,6 +77,7 @@ public class HttpBackwardCompatibilityTests
         Assert.False(server.Requests[0].Headers.ContainsKey("Cookie"));
         Assert.Equal("session=abc", server.Requests[1].Headers["Cookie"]);
         Assert.Equal("payload", server.Requests[1].Body);
+        Assert.All(server.Requests, r => Assert.Equal(("application/json", "robot", "abc"), (r.Headers["Content-Type"], r.Headers["User-Agent"], r.Headers["X-Trace"])));
     }
 
     [Fact]

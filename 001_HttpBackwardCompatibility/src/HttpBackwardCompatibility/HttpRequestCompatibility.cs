@@ -90,8 +90,9 @@ namespace HttpBackwardCompatibility {
       Request.UserAgent = UserAgent;
       Request.ContentType = ContentType;
       if(Headers != null) {
-        // Assigns the same collection instance to every request rather than a copy.
-        Request.Headers = Headers;
+        // Copies each header onto the request, keeping the content type and user agent set above
+        // unless a header of the same name replaces them.
+        foreach(string key in Headers) Request.Headers[key] = Headers[key];
       }
 
       try {
@@ -144,7 +145,7 @@ namespace HttpBackwardCompatibility {
         Request.UserAgent = UserAgent;
       }
       if(Headers != null) {
-        Request.Headers = Headers;
+        foreach(string key in Headers) Request.Headers[key] = Headers[key];
       }
 
       using(var streamWriter = new StreamWriter(Request.GetRequestStream())) {
@@ -206,8 +207,8 @@ namespace HttpBackwardCompatibility {
         for(int i = 0; i < ListHeader.Count; i++) {
           RequestRest.AddHeader(ListHeader[i].key, ListHeader[i].value);
 
-          // A body is only attached for POST and PUT, and once per header, so several
-          // non-content-type headers add the JSON body several times.
+          // A body is only attached for POST and PUT: the content-type header's raw or file body,
+          // else the JSON body, once.
           if(RequestRest.Method == Method.POST || RequestRest.Method == Method.PUT) {
             if(ListHeader[i].key.ToLower() == "content-type") {
 
@@ -227,7 +228,7 @@ namespace HttpBackwardCompatibility {
                 RequestRest.AddParameter(ListHeader[i].value, data, ParameterType.RequestBody);
               }
             }else {
-              if(data != null) {
+              if(data != null && !ListHeader.Exists(h => h.key.ToLower() == "content-type") && !RequestRest.Parameters.Exists(p => p.Type == ParameterType.RequestBody)) {
                 RequestRest.AddJsonBody(data);
               }
             }

@@ -184,7 +184,8 @@ namespace HttpBackwardCompatibility
                     // In RAW mode the data must be well-formed XML; LoadXml throws here, outside
                     // the try block below, so a malformed envelope is not reported through Error.
                     soapEnvelopeXml.LoadXml(_data);
-                    soapEnvelopeXml.Save(request.GetRequestStream());
+                    using (var requestStream = request.GetRequestStream())
+                        soapEnvelopeXml.Save(requestStream);
                 }
                 else
                 {
@@ -193,7 +194,8 @@ namespace HttpBackwardCompatibility
                     byte[] byteArray = File.ReadAllBytes(_data);
                     // ContentLength has to be set before the request stream is opened.
                     request.ContentLength = byteArray.Length;
-                    request.GetRequestStream().Write(byteArray, 0, byteArray.Length);
+                    using (var requestStream = request.GetRequestStream())
+                        requestStream.Write(byteArray, 0, byteArray.Length);
                 }
             }
 
@@ -225,7 +227,9 @@ namespace HttpBackwardCompatibility
             StatusCode = ((HttpWebResponse)response).StatusCode.GetHashCode();
             // The SOAP reply is kept as raw text and is never parsed as JSON, unlike the REST
             // path.
-            Result = new StreamReader(response.GetResponseStream()).ReadToEnd();
+            using (response)
+            using (var reader = new StreamReader(response.GetResponseStream()))
+                Result = reader.ReadToEnd();
             return this;
         }
 
@@ -286,7 +290,7 @@ namespace HttpBackwardCompatibility
 
         public override string ToString()
         {
-            return Result.ToString()!;
+            return Result?.ToString() ?? "";
         }
 
         public WebHttpRequestCompatibility Response(out ResponseDto response)
