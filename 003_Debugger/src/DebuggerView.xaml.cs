@@ -122,11 +122,12 @@ namespace Debugger {
 
 								/// <summary>
 								/// The window has no system chrome (WindowStyle None), so this
-								/// border is the only way to move it. DragMove expects the left
-								/// button to be pressed.
+								/// border is the only way to move it. DragMove needs the left
+								/// button pressed, so other buttons are ignored.
 								/// </summary>
 								private void TitleBar_MouseDown(object sender, MouseButtonEventArgs e) {
-												DragMove();
+												if(e.ChangedButton == MouseButton.Left)
+																DragMove();
 								}
 
 								private void CopyIconButton_Click(object sender,
