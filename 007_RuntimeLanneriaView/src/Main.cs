@@ -22,7 +22,7 @@ namespace RuntimeLanneria.View
 {
     public partial class Main : Window
     {
-        private bool _lastStateConnection = false;
+        private bool _lastStateConnection = true;
 
         private readonly WinForms.NotifyIcon IconNotify = new WinForms.NotifyIcon();
 
@@ -163,9 +163,9 @@ namespace RuntimeLanneria.View
 
                         // The loop only acts when IsDisconnected differs from the last value seen,
                         // so the status icon and balloon fire once per change, not every 2
-                        // seconds. _lastStateConnection starts false, which matches "connected",
-                        // so a first poll that finds the manager already connected shows nothing
-                        // and the icon stays red until the first drop.
+                        // seconds. _lastStateConnection starts true, which matches the red
+                        // "disconnected" icon, so a first poll that finds the manager connected
+                        // turns it green.
                         if (_lastStateConnection != ConnectManager.Instance.IsDisconnected)
                         {
                             _lastStateConnection = ConnectManager.Instance.IsDisconnected;
@@ -224,10 +224,13 @@ namespace RuntimeLanneria.View
 
         private void WindowsHide()
         {
+            var previousIcon = IconNotify.Icon;
             IconNotify.Icon = new System.Drawing.Icon(@"..\\AgentView\\icons\\favicon.ico");
+            previousIcon?.Dispose();
             IconNotify.Visible = true;
-            // Every hide adds another DoubleClick handler, so after n hides one double click calls
-            // Show n+1 times.
+            // The DoubleClick handler is removed before it is added, so one double click calls
+            // Show once however often the window was hidden.
+            IconNotify.DoubleClick -= Show;
             IconNotify.DoubleClick += Show;
             Hide();
         }
