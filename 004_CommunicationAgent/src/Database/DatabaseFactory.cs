@@ -99,6 +99,12 @@ namespace CommunicationAgent.Database
         }
 
         /// <summary>
+        /// A LIMIT clause with its offset in comma or OFFSET form, as MySQL, PostgreSQL and SQLite
+        /// write it.
+        /// </summary>
+        private const string LimitClause = @"\sLIMIT\s+\d+(\s*,\s*\d+|\s+OFFSET\s+\d+)?";
+
+        /// <summary>
         /// Caps every query at 30 rows whatever limit the caller wrote; a trailing semicolon and
         /// surrounding whitespace are removed first so the wrapping stays valid.
         /// </summary>
@@ -113,7 +119,7 @@ namespace CommunicationAgent.Database
                     // An existing LIMIT clause preceded by whitespace is removed with its offset so
                     // it cannot clash with the appended one, e.g. "SELECT * FROM t LIMIT 500" becomes
                     // "(SELECT * FROM t) LIMIT 30;".
-                    string cleanSQLCommand = Regex.Replace(cleanCommand, @"\sLIMIT\s+\d+(\s*,\s*\d+|\s+OFFSET\s+\d+)?", "", RegexOptions.IgnoreCase);
+                    string cleanSQLCommand = Regex.Replace(cleanCommand, LimitClause, "", RegexOptions.IgnoreCase);
                     return $"({cleanSQLCommand}) LIMIT 30;";
                 case DatabaseTypeENUM.SQLServer:
                     // OFFSET/FETCH is only valid after ORDER BY, so ordered queries use it and
@@ -138,7 +144,7 @@ namespace CommunicationAgent.Database
                 case DatabaseTypeENUM.SQLite:
                     // Unlike MySQL and PostgreSQL, the SQLite query is not wrapped in parentheses
                     // before LIMIT is appended.
-                    string cleanSQLiteCommand = Regex.Replace(cleanCommand, @"\sLIMIT\s+\d+(\s*,\s*\d+|\s+OFFSET\s+\d+)?", "", RegexOptions.IgnoreCase);
+                    string cleanSQLiteCommand = Regex.Replace(cleanCommand, LimitClause, "", RegexOptions.IgnoreCase);
                     return $"{cleanSQLiteCommand} LIMIT 30;";
 
                 default:
