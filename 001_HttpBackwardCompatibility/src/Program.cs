@@ -15,7 +15,7 @@ var typeRequestBody = (EnumTypeRequestBody)Enum.Parse(typeof(EnumTypeRequestBody
 var username = args[5].Equals("NOT_USERNAME") ? null : args[5];
 var password = args[6].Equals("NOT_PASSWORD") ? null : args[6];
 var pathCertificate = args[7].Equals("NOT_PATH") ? null : args[7];
-var data = args[8]= args[8].Equals("NOT_DATA") ? null : args[8];
+var data = args[8].Equals("NOT_DATA") ? null : args[8];
 
 
 var isRest = webServiceEnum == WebServiceEnum.Rest;
@@ -34,7 +34,7 @@ for (int i = 9; i < args.Length; i += 2)
         // Only the first incomplete pair is reported as RPA007, and no request is sent.
         Console.WriteLine(JsonConvert
             .SerializeObject(new ResponseDto("RPA007",
-                $"Erro ao adicionar cabeçalho", null)));
+                "Erro ao adicionar cabeçalho", null)));
         return;
     }
 }
@@ -83,5 +83,5 @@ catch (Exception e)
     // always get parseable output.
     Console.WriteLine(JsonConvert
         .SerializeObject(new ResponseDto("RPA002",
-            $"Erro ao executar requisição: " + e.Message.ToString(), null)));
+            "Erro ao executar requisição: " + e.Message, null)));
 }

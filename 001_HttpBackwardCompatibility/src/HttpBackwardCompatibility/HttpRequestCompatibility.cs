@@ -100,7 +100,7 @@ namespace HttpBackwardCompatibility {
           Request.ClientCertificates = Certificate;
           // Adds a handler to the process-wide callback on every call, so handlers accumulate and
           // affect all connections in the process.
-          System.Net.ServicePointManager.ServerCertificateValidationCallback += CustomValidation;
+          ServicePointManager.ServerCertificateValidationCallback += CustomValidation;
         }
         using(HttpWebResponse response = (HttpWebResponse)Request.GetResponse()) {
           using(StreamReader stream = new StreamReader(response.GetResponseStream())) {
@@ -158,15 +158,14 @@ namespace HttpBackwardCompatibility {
       try {
         if(Certificate != null) {
           Request.ClientCertificates = Certificate;
-          System.Net.ServicePointManager.ServerCertificateValidationCallback += CustomValidation;
+          ServicePointManager.ServerCertificateValidationCallback += CustomValidation;
         }
 
         using(HttpWebResponse response = (HttpWebResponse)Request.GetResponse()) {
           using(StreamReader stream = new StreamReader(response.GetResponseStream())) {
             cookies.Add(response.Cookies);
             result = stream.ReadToEnd();
-            HttpStatusCode statusCode = response.StatusCode;
-            return statusCode.ToString();
+            return response.StatusCode.ToString();
           }
         }
       } catch(Exception exception) {
@@ -184,7 +183,7 @@ namespace HttpBackwardCompatibility {
       Client = new RestClient(url);
       Client.RemoteCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
       // Registers a new process-wide handler on every call, so handlers pile up.
-      System.Net.ServicePointManager.ServerCertificateValidationCallback += (sender, certificate, chain, sslPolicyErrors) => sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
+      ServicePointManager.ServerCertificateValidationCallback += (sender, certificate, chain, sslPolicyErrors) => sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
 
       if(!string.IsNullOrWhiteSpace(UserName) && !string.IsNullOrWhiteSpace(Password)) {
         Client.Authenticator = new HttpBasicAuthenticator(UserName, Password);
@@ -197,8 +196,7 @@ namespace HttpBackwardCompatibility {
         ServicePointManager.Expect100Continue = true;
         ServicePointManager.DefaultConnectionLimit = 9999;
         ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
-        X509Certificate2 x509Cert;
-        x509Cert = new X509Certificate2(PathCertificate, Password);
+        var x509Cert = new X509Certificate2(PathCertificate, Password);
         Client.ClientCertificates = new X509CertificateCollection() { x509Cert };
       }
 

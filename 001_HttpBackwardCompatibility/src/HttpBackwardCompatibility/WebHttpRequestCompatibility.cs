@@ -210,21 +210,20 @@ namespace HttpBackwardCompatibility
                 // response to read.
                 if (wex.Status == WebExceptionStatus.ProtocolError)
                 {
-                    // GetHashCode on an enum returns its underlying value, so NotFound gives 404.
-                    StatusCode = ((HttpWebResponse)wex.Response).StatusCode.GetHashCode();
+                    StatusCode = (int)((HttpWebResponse)wex.Response).StatusCode;
                     this.Error(new ResponseDto("REQ002", $"{StatusCode} - {((HttpWebResponse)wex.Response).StatusDescription}"));
                     return this;
                 }
-                this.Error(new ResponseDto("REQ002", $"{wex.Message}"));
+                this.Error(new ResponseDto("REQ002", wex.Message));
                 return this;
             }
             catch (Exception ex)
             {
-                this.Error(new ResponseDto("REQ002", $"{ex.Message}"));
+                this.Error(new ResponseDto("REQ002", ex.Message));
                 return this;
             }
 
-            StatusCode = ((HttpWebResponse)response).StatusCode.GetHashCode();
+            StatusCode = (int)((HttpWebResponse)response).StatusCode;
             // The SOAP reply is kept as raw text and is never parsed as JSON, unlike the REST
             // path.
             using (response)
@@ -253,7 +252,7 @@ namespace HttpBackwardCompatibility
 
                 _responseRequest = _httpRequest.RestRequest(_url!, _data, _method, _typeRequestBody, _varFile);
 
-                StatusCode = _responseRequest.StatusCode.GetHashCode();
+                StatusCode = (int)_responseRequest.StatusCode;
 
                 // Only 200, 201 and 202 count as success; every other status, including 204, is
                 // reported as REQ002 with the reply body.
@@ -282,7 +281,7 @@ namespace HttpBackwardCompatibility
             {
                 // REQ001 marks an exception thrown while building or sending the request, as
                 // opposed to REQ002 for a non-success HTTP status.
-                Error(new ResponseDto("REQ001", $"{ex.Message}"));
+                Error(new ResponseDto("REQ001", ex.Message));
             }
 
             return this;
