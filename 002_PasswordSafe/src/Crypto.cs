@@ -91,8 +91,7 @@ namespace PasswordSafe
 		{
 
 			var decryptor = rijndaelManaged.CreateDecryptor();
-			var response = decryptor.TransformFinalBlock(encryptedData, 0, encryptedData.Length);
-			return response;
+			return decryptor.TransformFinalBlock(encryptedData, 0, encryptedData.Length);
 
 		}
 

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using PasswordSafe;
 using PasswordSafe.Model;
 using System;
 using System.Net.Http;
@@ -34,10 +33,10 @@ namespace PasswordSafe
 				};
 
 				var response = await client.SendAsync(request);
-				var ResponseData = await response.Content.ReadAsStringAsync();
+				var responseData = await response.Content.ReadAsStringAsync();
 				if (response.IsSuccessStatusCode)
 				{
-					var tokenResponse = JsonConvert.DeserializeObject<TokenResponse>(ResponseData);
+					var tokenResponse = JsonConvert.DeserializeObject<TokenResponse>(responseData);
 					return tokenResponse.AccessToken;
 				}
 				return "";
@@ -60,8 +59,8 @@ namespace PasswordSafe
 				request.Headers.Add("Authorization", "Company " + tokenIntegration);
 				HttpResponseMessage response = await client.SendAsync(request);
 
-				string contentoResponse = await response.Content.ReadAsStringAsync();
-				return new ApiRequestResult { Request = request, Response = response, StatusCode = response.StatusCode, Content = contentoResponse };
+				string responseContent = await response.Content.ReadAsStringAsync();
+				return new ApiRequestResult { Request = request, Response = response, StatusCode = response.StatusCode, Content = responseContent };
 			}
 		}
 		public static async Task<ApiRequestResult> GetUniqueVaultNameValidation(string urlBase, string tokenIntegration, string cofGroup)
@@ -76,9 +75,9 @@ namespace PasswordSafe
 				};
 
 				HttpResponseMessage response = await client.SendAsync(request);
-				string contentoResponse = await response.Content.ReadAsStringAsync();
+				string responseContent = await response.Content.ReadAsStringAsync();
 
-				return new ApiRequestResult { Request = request, Response = response, StatusCode = response.StatusCode, Content = contentoResponse };
+				return new ApiRequestResult { Request = request, Response = response, StatusCode = response.StatusCode, Content = responseContent };
 			}
 
 		}

@@ -10,24 +10,24 @@ namespace PasswordSafe
 	{
 		static async Task Main(string[] args)
 		{
-			if (args.Length > 0 && args.Length == 4)
+			if (args.Length == 4)
 			{
 				string user = args[0];
 				string encryptedPassword = args[1];
-				string newurlBase = args[2];
-				string tokenIntegrationEncrypted = args[3];
+				string urlBase = args[2];
+				string tokenIntegration = args[3];
 
 
-				UserLogin loginUser = new UserLogin(user, pass: Convert.ToBase64String(Encoding.UTF8.GetBytes(Crypto.DoDecryptAES(newurlBase, tokenIntegrationEncrypted, encryptedPassword))));
+				UserLogin loginUser = new UserLogin(user, pass: Convert.ToBase64String(Encoding.UTF8.GetBytes(Crypto.DoDecryptAES(urlBase, tokenIntegration, encryptedPassword))));
 
 
 				if (!string.IsNullOrEmpty(loginUser.Password))
 				{
 
-					string tokenIntegration = await OrquestradorApi.Autentication(newurlBase, loginUser);
-					if (!string.IsNullOrEmpty(tokenIntegration))
+					string accessToken = await OrquestradorApi.Autentication(urlBase, loginUser);
+					if (!string.IsNullOrEmpty(accessToken))
 					{
-						Console.WriteLine(JsonConvert.SerializeObject(new ResponseDto("Token retornado com sucesso", 200, tokenIntegration)));
+						Console.WriteLine(JsonConvert.SerializeObject(new ResponseDto("Token retornado com sucesso", 200, accessToken)));
 					}
 					else
 					{
