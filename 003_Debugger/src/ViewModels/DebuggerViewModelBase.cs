@@ -125,11 +125,9 @@ namespace Debugger.ViewModels {
                     return _allValues.ToList();
                 }
 
-                var filteredTree = _allValues.Select(FilterItem)
+                return _allValues.Select(FilterItem)
                         .Where(item => item != null)
                         .ToList();
-
-                return filteredTree;
             });
 
             Values = new ObservableCollection<PropertyTreeItem>(filteredItems);
