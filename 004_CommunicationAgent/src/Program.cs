@@ -1,7 +1,6 @@
 using AgentCore.Connect.protocol.http;
 using AgentCore.Entity;
 using AgentCore.Util.LoadConfig;
-using CommunicationAgent;
 using Newtonsoft.Json;
 using System;
 using System.Linq;

@@ -16,7 +16,7 @@ namespace CommunicationAgent.Database
             switch (info.DatabaseType)
             {
                 case DatabaseTypeENUM.MySQL:
-                    Mysql mysql = new Mysql { 
+                    return new Mysql { 
                         Name = "dbMysql",
                         Label = "MySQL",
                         DatabaseName = info.DatabaseName,
@@ -26,10 +26,9 @@ namespace CommunicationAgent.Database
                         Password = info.Password,
                         Timeout = 60
                     };
-                    return mysql;
 
                 case DatabaseTypeENUM.PostgreSQL:
-                    Postgre postgres = new Postgre
+                    return new Postgre
                     {
                         Name = "dbPostgre",
                         Label = "PostgreSQL",
@@ -40,20 +39,18 @@ namespace CommunicationAgent.Database
                         Password = info.Password,
                         Timeout = 60
                     };
-                    return postgres;
 
                 case DatabaseTypeENUM.SQLite:
-                    SQLite sqlite = new SQLite
+                    return new SQLite
                     {
                         Name = "dbSqlite",
                         Label = "SQLite",
                         FilePath = info.Host,
                         Timeout = 60
                     };
-                    return sqlite;
 
                 case DatabaseTypeENUM.SQLServer:
-                    SqlServer sqlserver = new SqlServer
+                    return new SqlServer
                     {
                         Name = "dbSqlServer",
                         Label = "SQLServer",
@@ -64,10 +61,9 @@ namespace CommunicationAgent.Database
                         Password = info.Password,
                         Timeout = 60
                     };
-                    return sqlserver;
 
                 case DatabaseTypeENUM.Oracle:
-                    OracleDb oracle = new OracleDb
+                    return new OracleDb
                     {
                         Name = "dbOracle",
                         Label = "Oracle",
@@ -78,10 +74,9 @@ namespace CommunicationAgent.Database
                         Password = info.Password,
                         Timeout = 60
                     };
-                    return oracle;
 
                 case DatabaseTypeENUM.MongoDb:
-                    MongoDb mongoDb = new MongoDb
+                    return new MongoDb
                     {
                         Name = "dbMongo",
                         Label = "MongoDB",
@@ -92,7 +87,6 @@ namespace CommunicationAgent.Database
                         Password = info.Password,
                         Timeout = 60
                     };
-                    return mongoDb;
                 default:
                     throw new ArgumentException($"Unsuported DataBase Type: {info.DatabaseType}");
             }

@@ -73,13 +73,13 @@ namespace CommunicationAgent.Database
                 // same connection.
                 _connection.Run();
                 if (_connection != null)
-                    Console.WriteLine($"{_info.DatabaseType.ToString()} connection successful.");
+                    Console.WriteLine($"{_info.DatabaseType} connection successful.");
                 else
-                    Console.WriteLine($"{_info.DatabaseType.ToString()} connection failed.");
+                    Console.WriteLine($"{_info.DatabaseType} connection failed.");
             }
             catch (Exception e)
             {
-                Console.WriteLine($"Error while connecting with {_info.DatabaseType.ToString()}.");
+                Console.WriteLine($"Error while connecting with {_info.DatabaseType}.");
                 Console.WriteLine($"Error message: {e.Message}");
             }
         }
@@ -108,7 +108,7 @@ namespace CommunicationAgent.Database
 
                 // String values longer than 100 characters are cut so the console output stays
                 // readable.
-                var result =  TruncateJArrayResults(_connection.Result, 100);
+                var result = TruncateJArrayResults(_connection.Result, 100);
 
                 Console.WriteLine($"Command executed successfully. Result: {result}");
             }
