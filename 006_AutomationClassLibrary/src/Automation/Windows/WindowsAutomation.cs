@@ -128,9 +128,7 @@ namespace AutomationClassLibrary.Automation.Windows
                 return null;
             }
 
-            IElement? elem = new FlaUI_Element(automationElement, null, AutomationFramework.FlaUI, _logger, _inputSimulator, ElementType.Window);
-
-            return elem;
+            return new FlaUI_Element(automationElement, null, AutomationFramework.FlaUI, _logger, _inputSimulator, ElementType.Window);
         }
         
         private AutomationElement? FindWindowAutomationElementByName(string name)

@@ -215,7 +215,7 @@ namespace AutomationClassLibrary.Elements.FlaUI
 
         public Task<List<IElement>> GetChildren()
         {
-            List<IElement> ae = new();
+            List<IElement> children = new();
             
             try
             {
@@ -224,7 +224,7 @@ namespace AutomationClassLibrary.Elements.FlaUI
                 foreach (AutomationElement automationElement in this.AutomationElement.FindAllChildren())
                 {
                     IElement childElem = new FlaUI_Element(automationElement, _parentWindow, AutomationFramework, _logger, _inputSimulator);
-                    ae.Add(childElem);
+                    children.Add(childElem);
                 }
             }
             catch (Exception e)
@@ -232,7 +232,7 @@ namespace AutomationClassLibrary.Elements.FlaUI
                 _logger.Error(e.ToString());
             }
             
-            return Task.FromResult(ae);
+            return Task.FromResult(children);
         }
         
         public Task<bool> TryGetName(out string name)

@@ -223,7 +223,7 @@ public class WebElement : IElement
 
     public override string ToString()
     {
-        return $"XPath: {XPath}; X: {X}; Y: {Y}; Width: {Width}; Height: {Height}; AutomationFramework: {AutomationFramework.ToString()}; ElementType: {ElementType.ToString()}.";
+        return $"XPath: {XPath}; X: {X}; Y: {Y}; Width: {Width}; Height: {Height}; AutomationFramework: {AutomationFramework}; ElementType: {ElementType}.";
     }
 
     // internal methods
@@ -235,7 +235,7 @@ public class WebElement : IElement
     }
 
     /// <summary>
-    /// Returns the absolute coordinates of the centre of the elemem.
+    /// Returns the absolute coordinates of the centre of the element.
     /// </summary>
     private (double, double) GetElemAbsCentreCoords()
     {
