@@ -22,7 +22,7 @@ namespace RuntimeLanneria.View
 {
     public partial class Main : Window
     {
-        private bool _lastStateConnection = true;
+        private bool _lastDisconnected = true;
 
         private readonly WinForms.NotifyIcon IconNotify = new WinForms.NotifyIcon();
 
@@ -34,18 +34,18 @@ namespace RuntimeLanneria.View
         {
             InitializeComponent();
 
-            PaletteHelper paletteHerlpper = new PaletteHelper();
-            ITheme theme = paletteHerlpper.GetTheme();
+            PaletteHelper paletteHelper = new PaletteHelper();
+            ITheme theme = paletteHelper.GetTheme();
 
             theme.SetPrimaryColor((Color)ColorConverter.ConvertFromString("#004F71"));
             theme.SetSecondaryColor((Color)ColorConverter.ConvertFromString("#FFFFFF"));
             theme.PrimaryMid = new ColorPair((Color)ColorConverter.ConvertFromString("#004F71"), Colors.White);
 
-            paletteHerlpper.SetTheme(theme);
+            paletteHelper.SetTheme(theme);
 
             // The icon path is relative to the working directory, so launching from another folder
             // makes construction throw.
-            IconNotify.Icon = new System.Drawing.Icon(@"..\\AgentView\\icons\\favicon.ico");
+            IconNotify.Icon = new System.Drawing.Icon(@"..\AgentView\icons\favicon.ico");
             IconNotify.Visible = true;
             IconNotify.ContextMenu = new WinForms.ContextMenu(
                 new WinForms.MenuItem[] {
@@ -62,7 +62,7 @@ namespace RuntimeLanneria.View
             WindowStartupLocation = WindowStartupLocation.CenterScreen;
         }
 
-        private void Show(object sender2, EventArgs args)
+        private void Show(object sender, EventArgs args)
         {
             Show();
             WindowState = WindowState.Normal;
@@ -163,12 +163,12 @@ namespace RuntimeLanneria.View
 
                         // The loop only acts when IsDisconnected differs from the last value seen,
                         // so the status icon and balloon fire once per change, not every 2
-                        // seconds. _lastStateConnection starts true, which matches the red
+                        // seconds. _lastDisconnected starts true, which matches the red
                         // "disconnected" icon, so a first poll that finds the manager connected
                         // turns it green.
-                        if (_lastStateConnection != ConnectManager.Instance.IsDisconnected)
+                        if (_lastDisconnected != ConnectManager.Instance.IsDisconnected)
                         {
-                            _lastStateConnection = ConnectManager.Instance.IsDisconnected;
+                            _lastDisconnected = ConnectManager.Instance.IsDisconnected;
                             var connected = !ConnectManager.Instance.IsDisconnected;
 
                             string status = connected ? "Conectado ao orquestrador" : "Perdeu conexão com o orquestrador";
@@ -225,7 +225,7 @@ namespace RuntimeLanneria.View
         private void WindowsHide()
         {
             var previousIcon = IconNotify.Icon;
-            IconNotify.Icon = new System.Drawing.Icon(@"..\\AgentView\\icons\\favicon.ico");
+            IconNotify.Icon = new System.Drawing.Icon(@"..\AgentView\icons\favicon.ico");
             previousIcon?.Dispose();
             IconNotify.Visible = true;
             // The DoubleClick handler is removed before it is added, so one double click calls
